@@ -7,6 +7,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.ServiceModel;
+using System.ServiceModel.Description;
 using System.Text;
 using System.Threading;
 using KNmRevacBD.ServiceReference;
@@ -33,6 +34,7 @@ namespace KNmRevacWCF
         public static ServiceHost Abrir(int puerto)
         {
             ServiceHost host = new ServiceHost(typeof(KNmRevacWCF));
+            host.Description.Behaviors.Add(new ServiceThrottlingBehavior { MaxConcurrentSessions = 100, MaxConcurrentInstances = 100 });
             host.AddServiceEndpoint(typeof(IKNmRevacWCF), new NetTcpBinding(SecurityMode.None), "net.tcp://localhost:" + puerto + "/KNmRevacWCF");
             host.Open();
             return host;

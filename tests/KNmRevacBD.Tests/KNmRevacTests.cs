@@ -17,8 +17,9 @@ namespace KNmRevacBD.Tests
     // Cada prueba usa KNmRevac como un cliente Delphi, contra el servidor de reemplazo abierto en este proceso.
     public class KNmRevacTests : IDisposable
     {
-        private static readonly int puerto = PuertoLibre();
-        private static ServiceHost host = KNmRevacWCF.KNmRevacWCF.Abrir(puerto);
+        private static readonly int compartido = PuertoLibre();
+        private static readonly ServiceHost host = KNmRevacWCF.KNmRevacWCF.Abrir(compartido);
+        private int puerto = compartido;
         private readonly List<KNmRevac> clientes = new List<KNmRevac>();
         private object ownerData;
         private string txtError;
@@ -227,16 +228,16 @@ namespace KNmRevacBD.Tests
         [Fact]
         public void SesionPerdida_ReconectaOFalla()
         {
-            ConTabla("SESION", "1\tAna");
-            IAppServer lectura = Conectar(new object[] { "ana", "clave" });
+            ServiceHost propio = KNmRevacWCF.KNmRevacWCF.Abrir(puerto = PuertoLibre());
+            IAppServer lectura = ConTabla("SESION", "1\tAna");
             IAppServer cambios = Conectar(new object[] { "ana", "clave" });
             KNmRevac consulta = Conectar(new object[] { "ana", "clave" });
             object[] login = new object[] { "ana", "clave" };
             IAppServer sinClave = Conectar(login);
             login[1] = "";
             KNmRevac generico = Conectar(new object[] { "ana", "clave" });
-            host.Close();
-            host = KNmRevacWCF.KNmRevacWCF.Abrir(puerto);
+            propio.Close();
+            KNmRevacWCF.KNmRevacWCF.Abrir(puerto);
 
             int registros, errores;
             object paramsData = DBNull.Value;
