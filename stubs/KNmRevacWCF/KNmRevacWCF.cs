@@ -35,7 +35,7 @@ namespace KNmRevacWCF
         {
             ServiceHost host = new ServiceHost(typeof(KNmRevacWCF));
             host.Description.Behaviors.Add(new ServiceThrottlingBehavior { MaxConcurrentSessions = 100, MaxConcurrentInstances = 100 });
-            host.AddServiceEndpoint(typeof(IKNmRevacWCF), new NetTcpBinding(SecurityMode.None), "net.tcp://localhost:" + puerto + "/KNmRevacWCF");
+            host.AddServiceEndpoint(typeof(IKNmRevacWCF), new NetTcpBinding(SecurityMode.Transport), "net.tcp://localhost:" + puerto + "/KNmRevacWCF");
             host.Open();
             return host;
         }
