@@ -320,13 +320,13 @@ namespace KNmRevacBD
             }
             catch (System.ServiceModel.CommunicationException ex)
             {
-                p_data_out = (object)0;
+                p_data_out = 0;
                 p_txtError = ex.Message;
                 return 0;
             }
             catch (System.TimeoutException ex)
             {
-                p_data_out = (object)0;
+                p_data_out = 0;
                 p_txtError = ex.Message;
                 return 0;
             }
@@ -449,8 +449,7 @@ namespace KNmRevacBD
             try
             {
                 object[] dataInput = (object[])pDataIN;
-                int iRespuesta = com.GenerarRMT(dataInput);
-                return iRespuesta;
+                return com.GenerarRMT(dataInput);
             }
             catch (System.ServiceModel.FaultException ex)
             {
